@@ -1,0 +1,26 @@
+using System;
+
+namespace CybeTia.Aop
+{
+    /// <summary>
+    /// Reads Method, which is always set before any aspect runs.
+    /// </summary>
+    public class LogPreAttribute:PreAspectAttribute
+    {
+        public override void Action(InvokeContext context)
+        {
+            Console.WriteLine(string.Format("方法名：{0}",context.Method.MethodName));
+        }
+    }
+
+    /// <summary>
+    /// Result is null for void methods, so this aspect assumes the target returns a value.
+    /// </summary>
+    public class LogPostAttribute:PostAspectAttribute
+    {
+        public override void Action(InvokeContext context)
+        {
+            Console.WriteLine(string.Format("方法名：{0},结果：{1}",context.Method.MethodName,context.Result.Result));
+        }
+    }
+}

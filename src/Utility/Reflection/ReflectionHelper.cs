@@ -1,0 +1,34 @@
+using System.Reflection;
+using System;
+
+namespace CybeTia.Utility.Reflection
+{
+    public static class ReflectionHelper
+    {
+        /// <summary>
+        /// 方法标识
+        /// </summary>
+        public static String MethodToken(this MethodInfo methodInfo)
+        {
+            // Type name plus metadata token identifies a method even among overloads with the same
+            // name.
+            return methodInfo.DeclaringType.FullName + methodInfo.MetadataToken.ToString();
+        }
+
+        /// <summary>
+        /// 快速调用
+        /// </summary>
+        public static object FastInvoke(this MethodInfo methodInfo, object target, object[] paramters)
+        {
+            // A cache miss still builds an invoker through FastInvokeFactory on every call, as the
+            // result is not stored here.
+            FastInvokeHandler invoke = InvokeCache.Cache[MethodToken(methodInfo)];
+            if (invoke != null)
+            {
+                return invoke(target, paramters);
+            }
+
+            return FastInvokeFactory.GetMethodInvoker(methodInfo)(target, paramters);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace CybeTia.Utility
+{
+    /// <summary>
+    /// Internal and without members, so nothing outside this assembly can use it.
+    /// </summary>
+    class StringEx
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+
+namespace CybeTia.Utility
+{
+    #region TXT文本写入
+    public partial class TextLog : ILog
+    {
+    }
+    #endregion
+}
