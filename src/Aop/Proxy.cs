@@ -154,6 +154,11 @@ namespace CybeTia.Aop
                         ilMethod.Emit(OpCodes.Stloc, res);
                         ilMethod.Emit(OpCodes.Ldloc, ic);
                         ilMethod.Emit(OpCodes.Ldloc, res);
+                        if (miAspect.MI.ReturnType.IsValueType)
+                        {
+                            // SetResult takes object, so a value-type result must be boxed first.
+                            ilMethod.Emit(OpCodes.Box, miAspect.MI.ReturnType);
+                        }
                         ilMethod.Emit(OpCodes.Callvirt, typeof(InvokeContext).GetMethod("SetResult"));
                     }
                    
@@ -191,6 +196,11 @@ namespace CybeTia.Aop
                         ilMethod.Emit(OpCodes.Stloc, res);
                         ilMethod.Emit(OpCodes.Ldloc, ic);
                         ilMethod.Emit(OpCodes.Ldloc, res);
+                        if (miAspect.MI.ReturnType.IsValueType)
+                        {
+                            // SetResult takes object, so a value-type result must be boxed first.
+                            ilMethod.Emit(OpCodes.Box, miAspect.MI.ReturnType);
+                        }
                         ilMethod.Emit(OpCodes.Callvirt, typeof(InvokeContext).GetMethod("SetResult"));
                     }
                 }

@@ -21,7 +21,7 @@ namespace CybeTia.Utility
         public static string GetConfigPath()
         {
             var local = Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
-            if (local.GetSubKeyNames().Contains("CybeTia"))
+            if (local.GetSubKeyNames().Contains("CybeTia", StringComparer.OrdinalIgnoreCase))
             {
                 return local.OpenSubKey("CybeTia", true).GetValue("LogPath").ToString();
             }

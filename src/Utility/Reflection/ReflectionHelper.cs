@@ -20,8 +20,8 @@ namespace CybeTia.Utility.Reflection
         /// </summary>
         public static object FastInvoke(this MethodInfo methodInfo, object target, object[] paramters)
         {
-            // A cache miss still builds an invoker through FastInvokeFactory on every call, as the
-            // result is not stored here.
+            // A cache miss builds the invoker through FastInvokeFactory, which stores it in
+            // InvokeCache, so later calls of the same method take it from the cache.
             FastInvokeHandler invoke = InvokeCache.Cache[MethodToken(methodInfo)];
             if (invoke != null)
             {

@@ -51,7 +51,7 @@ namespace CybeTia.Utility.Web
                 Guid.NewGuid().ToString()
                 + ".dll";
             parameter.ReferencedAssemblies.Add("System.dll");
-            parameter.ReferencedAssemblies.Add("System.XML.dll");
+            parameter.ReferencedAssemblies.Add("System.Xml.dll");
             parameter.ReferencedAssemblies.Add("System.Web.Services.dll");
             parameter.ReferencedAssemblies.Add("System.Data.dll");
 
