@@ -10,9 +10,9 @@ namespace CybeTia.Utility.Reflection
         /// </summary>
         public static String MethodToken(this MethodInfo methodInfo)
         {
-            // Type name plus metadata token identifies a method even among overloads with the same
-            // name.
-            return methodInfo.DeclaringType.FullName + methodInfo.MetadataToken.ToString();
+            // Assembly-qualified type name plus metadata token identifies a method even among
+            // overloads with the same name, and among types of the same name in other assemblies.
+            return methodInfo.DeclaringType.AssemblyQualifiedName + methodInfo.MetadataToken.ToString();
         }
 
         /// <summary>
