@@ -12,4 +12,6 @@ psql_admin() { (cd / && su postgres -c "psql -v ON_ERROR_STOP=1 -tAc \"$1\""); }
 [ "$(psql_admin "select 1 from pg_database where datname='cybetia_test'")" = 1 ] || psql_admin "create database cybetia_test owner cybetia"
 
 dotnet build CybeTia.slnx
+trap 'bash examples/Web/web.sh stop' EXIT
+bash examples/Web/web.sh start
 dotnet test tests --no-build

@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Data;
 using System.Linq;
 using CybeTia.Utility.Database;
@@ -11,13 +10,16 @@ namespace CybeTia.Tests
     /// Runs on PostgreSQL through Npgsql, registered in App.config; the README's test command
     /// starts the server and creates the role and database.
     /// </summary>
+    [Collection("App.config")]
     public class DBAccessTests : IDisposable
     {
-        private static readonly string ConnString = ConfigurationManager.AppSettings["PostgresConnection"];
-        private readonly DBAccess db = new DBAccess(ConnString, "Npgsql");
+        private readonly string ConnString;
+        private readonly DBAccess db;
 
-        public DBAccessTests()
+        public DBAccessTests(AppConfig config)
         {
+            ConnString = config.PostgresConnection;
+            db = new DBAccess(ConnString, "Npgsql");
             int rows;
             ErrInfo err;
             Assert.True(db.RunProcess(@"

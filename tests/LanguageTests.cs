@@ -9,6 +9,7 @@ using Xunit;
 
 namespace CybeTia.Tests
 {
+    [Collection("App.config")]
     public class LanguageTests
     {
         private static string current = "en";
