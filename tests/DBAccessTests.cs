@@ -94,7 +94,7 @@ namespace CybeTia.Tests
             DataSet set;
             Assert.False(db.RunProcess("no_such_function", new IDataParameter[0], "Items", out set, out err));
             Assert.Equal(ErrInfo.SqlErr, err.Value);
-            Assert.Equal(0, set.Tables.Count);
+            Assert.Empty(set.Tables);
 
             Assert.True(db.RunProcess("select name from dbaccess_item", out table, out err));
             Assert.Equal(3, table.Rows.Count);
