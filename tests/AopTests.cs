@@ -18,15 +18,30 @@ namespace CybeTia.Tests
             return a + b;
         }
 
-        [Excepiton]
+        [Excepiton, LogPost]
         public virtual string Query()
         {
             throw new EFException("失败", "select * from t_log");
         }
 
+        [LogPost]
+        public virtual void Reset()
+        {
+            Calls = 0;
+        }
+
         public virtual string Plain()
         {
             return "plain";
+        }
+    }
+
+    public class Ledger
+    {
+        [LogPre]
+        public string Balance()
+        {
+            return "0";
         }
     }
 
@@ -56,15 +71,29 @@ namespace CybeTia.Tests
         }
 
         [Fact]
-        public void Exception_aspect_prints_the_sql_and_the_call_returns_default()
+        public void Exception_aspect_prints_the_sql_and_the_exception_reaches_the_caller()
         {
             var calc = Proxy.Create<Calculator>();
-            string result = "unset";
-            var output = Capture(() => result = calc.Query());
+            var output = Capture(() => Assert.Throws<EFException>(() => calc.Query()));
 
-            Assert.Null(result);
             Assert.Contains("异常处理日志:", output);
             Assert.Contains("sql:select * from t_log", output);
+            Assert.DoesNotContain("结果", output);
+        }
+
+        [Fact]
+        public void Post_aspect_on_a_void_method_logs_an_empty_result()
+        {
+            var calc = Proxy.Create<Calculator>();
+            calc.Calls = 4;
+            Assert.Equal("方法名：Reset,结果：", Capture(() => calc.Reset()).Trim());
+            Assert.Equal(0, calc.Calls);
+        }
+
+        [Fact]
+        public void Aspect_on_a_non_virtual_method_is_refused()
+        {
+            Assert.Throws<NotSupportedException>(() => Proxy.Create<Ledger>());
         }
 
         [Fact]

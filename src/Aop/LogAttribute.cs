@@ -14,13 +14,13 @@ namespace CybeTia.Aop
     }
 
     /// <summary>
-    /// Result is null for void methods, so this aspect assumes the target returns a value.
+    /// Result is null for void methods, which log an empty result.
     /// </summary>
     public class LogPostAttribute:PostAspectAttribute
     {
         public override void Action(InvokeContext context)
         {
-            Console.WriteLine(string.Format("方法名：{0},结果：{1}",context.Method.MethodName,context.Result.Result));
+            Console.WriteLine(string.Format("方法名：{0},结果：{1}",context.Method.MethodName,context.Result == null ? null : context.Result.Result));
         }
     }
 }

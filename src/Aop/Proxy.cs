@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
 
 namespace CybeTia.Aop
 {
@@ -35,6 +36,8 @@ namespace CybeTia.Aop
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <returns></returns>
+        // Synchronized: one thread at a time reads and fills ProxyTypeCache.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static T Create<T>()
         {
             // The cache is keyed by FullName, so the second Create for the same T skips all IL
@@ -47,15 +50,14 @@ namespace CybeTia.Aop
                 return (T)Activator.CreateInstance(proxyType);
             }
             //如果类对象没有在缓存中，就创建对象，然后放置在缓存中
-            string fileName = Name + ".dll";
-
             Aspect classAspect=null;
 
             var aName = new AssemblyName(Name);
             //程序集
             AssemblyBuilder ab = AppDomain.CurrentDomain.DefineDynamicAssembly(aName, AssemblyBuilderAccess.RunAndCollect);
 
-            ModuleBuilder mb = ab.DefineDynamicModule(Name, fileName);
+            // A collectible assembly takes only a transient module, one without a file name.
+            ModuleBuilder mb = ab.DefineDynamicModule(Name);
             //类对象
             TypeBuilder tb = mb.DefineType(type.Name + "_Proxy", TypeAttributes.Public | TypeAttributes.Sealed, type);
 
@@ -86,6 +88,12 @@ namespace CybeTia.Aop
             // inherited unchanged.
             foreach (var miAspect in classAspect.MIAspectCollection)
             {
+                // A non-virtual method cannot be overridden: calls through T would never reach
+                // the aspects.
+                if (!miAspect.MI.IsVirtual || miAspect.MI.IsFinal)
+                {
+                    throw new NotSupportedException(type.FullName + "." + miAspect.MI.Name + " is not virtual");
+                }
                 //定义类对象方法
                 var mi = tb.DefineMethod(miAspect.MI.Name, MethodAttributes.Virtual | MethodAttributes.Final | MethodAttributes.Public, miAspect.MI.ReturnType,
                     miAspect.MI.GetParameters().Select(p => p.ParameterType).ToArray());
@@ -162,8 +170,8 @@ namespace CybeTia.Aop
                         ilMethod.Emit(OpCodes.Callvirt, typeof(InvokeContext).GetMethod("SetResult"));
                     }
                    
-                    // Catches any Exception from the base call, records it in the context, then
-                    // runs the exception aspect.
+                    // Catches any Exception from the base call, records it in the context, runs the
+                    // exception aspect, then rethrows it to the caller.
                     ilMethod.BeginCatchBlock(typeof(Exception));
                                       
                     var ex=ilMethod.DeclareLocal(typeof (Exception));
@@ -180,6 +188,7 @@ namespace CybeTia.Aop
                     ilMethod.Emit(OpCodes.Ldfld, miAspect.ExAspectField);
                     ilMethod.Emit(OpCodes.Ldloc, ic);
                     ilMethod.Emit(OpCodes.Callvirt, miAspect.ExAspectField.FieldType.GetMethod("Action"));
+                    ilMethod.Emit(OpCodes.Rethrow);
                     
                     ilMethod.EndExceptionBlock();
 
@@ -206,7 +215,8 @@ namespace CybeTia.Aop
                 }
                
                
-                // Post aspects run after SetResult, so Result is filled for non-void methods.
+                // Post aspects run after SetResult, so Result is filled for non-void methods. After
+                // an exception they do not run, as it is rethrown above.
                 foreach (var fb in miAspect.PostAspectFieldCollection)
                 {
                     ilMethod.Emit(OpCodes.Ldarg_0);
