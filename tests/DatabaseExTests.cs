@@ -72,6 +72,9 @@ namespace CybeTia.Tests
             Assert.Equal(new[] { 1, 3 }, Ids(builder.Create(f => f.Id == 1).Or(builder.Create(f => f.Id == 3))));
             Assert.Equal(new[] { 2, 3, 4 }, Ids(builder.Create(f => f.Id == 1).Not()));
             Assert.Equal(new[] { 1 }, Ids(builder.Create().Or(f => f.Id == 1)));
+            Assert.Equal(new[] { 3 }, Ids(builder.Create().Or(builder.Create(f => f.Id == 3))));
+            Assert.Equal(new[] { 1 }, Ids(builder.Create(f => f.Id > 0).And(f => new[] { "apple" }.Any(n => n == f.Name))));
+            Assert.Equal(new[] { 1, 2, 3, 4 }, Ids(New()));
             Assert.Equal(new[] { 1, 2 }, Ids(builder.Create(f => f.Id == 1).Or(f => f.Id == 2)));
             Assert.Equal(new[] { 3 }, Ids(builder.Create(f => f.Id > 1).And(f => f.Name.StartsWith("c"))));
             Assert.Equal(new[] { 3 }, Ids(builder.Create(f => f.Id > 1).Add(f => f.Price == 30)));

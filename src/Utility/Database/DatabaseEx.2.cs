@@ -9,10 +9,12 @@ namespace CybeTia.Utility.Database
     public class ParameterExpressionVisitor : ExpressionVisitor
     {
         private ParameterExpression newParameterExpression;
+        private ParameterExpression oldParameterExpression;
 
-        public ParameterExpressionVisitor(ParameterExpression p)
+        public ParameterExpressionVisitor(ParameterExpression p, ParameterExpression old = null)
         {
             this.newParameterExpression = p;
+            this.oldParameterExpression = old;
         }
 
         public Expression ChangeParameter(Expression exp)
@@ -21,11 +23,12 @@ namespace CybeTia.Utility.Database
         }
 
         /// <summary>
-        /// Every parameter node in the tree is replaced, whatever its name or type.
+        /// Replaces the old parameter only, so the parameters of inner lambdas stay; without an old
+        /// one every parameter node in the tree is replaced.
         /// </summary>
         protected override Expression VisitParameter(ParameterExpression p)
         {
-            return newParameterExpression;
+            return oldParameterExpression == null || p == oldParameterExpression ? newParameterExpression : p;
         }
     }
     /// <summary>
@@ -81,8 +84,12 @@ namespace CybeTia.Utility.Database
         /// <returns></returns>
         public Expression<Func<T, bool>> ToLambda()
         {
-            // Parameters is set only once a lambda has gone through GetMemberExpression on this
-            // builder.
+            // Parameters is set once a lambda has gone through GetMemberExpression on this
+            // builder; before that, a clip from Create() gets one of its own.
+            if (builder.Parameters == null || builder.Parameters.Length == 0)
+            {
+                builder.Parameters = new[] { Expression.Parameter(typeof(T)) };
+            }
             return Expression.Lambda<Func<T, bool>>(whereExp, builder.Parameters);
         }
 
@@ -100,7 +107,7 @@ namespace CybeTia.Utility.Database
             }
             else
             {
-                ParameterExpressionVisitor visitor = new ParameterExpressionVisitor(builder.Parameters[0]);
+                ParameterExpressionVisitor visitor = new ParameterExpressionVisitor(builder.Parameters[0], property.Parameters[0]);
                 var exp = visitor.ChangeParameter(property.Body);
                 return exp;
             }
@@ -302,6 +309,11 @@ namespace CybeTia.Utility.Database
         /// <returns></returns>
         public WhereClip<T> Or(WhereClip<T> otherWhereClip)
         {
+            // As in Or(lambda): a clip from Create() starts as constant true.
+            if (whereExp is ConstantExpression && (bool)(whereExp as ConstantExpression).Value)
+            {
+                whereExp = Expression.Constant(false);
+            }
             whereExp = Expression.Or(whereExp, otherWhereClip.whereExp);
             return this;
         }
