@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Web;
 using System.Web.SessionState;
 using CybeTia.Utility;
@@ -92,7 +94,7 @@ namespace CybeTia.Tests
         }
 
         [Fact]
-        public void Default_language_comes_from_the_session()
+        public void Default_language_comes_from_the_session_else_the_ui_culture()
         {
             ConfigManage.LanguageConfig.GetLanguage = null;
             LangInstance.Start(new LanguageConfig { SystemName = "CRM" });
@@ -101,8 +103,12 @@ namespace CybeTia.Tests
             SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             HttpContext.Current = context;
+            var culture = Thread.CurrentThread.CurrentUICulture;
             try
             {
+                // No Accept-Language header and no session value.
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("zh");
+                Assert.Equal("你好", LangInstance.Lang["hello"]);
                 context.Session["Language"] = "zh";
                 Assert.Equal("你好", LangInstance.Lang["hello"]);
                 context.Session["Language"] = "en";
@@ -111,6 +117,7 @@ namespace CybeTia.Tests
             finally
             {
                 HttpContext.Current = null;
+                Thread.CurrentThread.CurrentUICulture = culture;
             }
         }
     }

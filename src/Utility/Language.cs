@@ -51,14 +51,15 @@ namespace CybeTia.Utility
             Conifg = ConfigManage.LanguageConfig;
             Conifg.SystemName = systemname;
             // The default resolver needs an HTTP request: it prefers the "Language" session value
-            // and falls back to the browser's first preferred language.
+            // and falls back to the browser's first preferred language, else to the UI culture.
             if (Conifg.GetLanguage == null)
             {
                 Conifg.GetLanguage = () =>
                 {
                     if (System.Web.HttpContext.Current.Session["Language"] == null || string.IsNullOrEmpty(System.Web.HttpContext.Current.Session["Language"].ToString()))
                     {
-                        return System.Web.HttpContext.Current.Request.UserLanguages[0];
+                        var userLanguages = System.Web.HttpContext.Current.Request.UserLanguages;
+                        return userLanguages != null && userLanguages.Length > 0 ? userLanguages[0] : System.Globalization.CultureInfo.CurrentUICulture.Name;
                     }
                     else
                     {
