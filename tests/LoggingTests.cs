@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Messaging;
 using System.Threading;
 using System.Xml.Linq;
 using CybeTia.Utility;
@@ -107,6 +108,42 @@ namespace CybeTia.Tests
             WaitFor(() => rows() == 2);
             Assert.Equal(2L, Convert.ToInt64(TestConfig.Scalar(string.Format(
                 "select Log_Type from t_log where CID='{0}'", sent[0].CID))));
+        }
+
+        [Fact]
+        public void A_batch_that_fails_to_store_goes_back_on_the_queue()
+        {
+            StartServer(StorageTypes.Database);
+            var late = TestConfig.Dir + "late.db";
+            LoggerServer.Config.ConnectionString = "Data Source=" + late;
+            try
+            {
+                WriteTwo("late");
+                // SQLite makes the file on the first insert, which fails for want of t_log.
+                WaitFor(() => File.Exists(late));
+                Thread.Sleep(1000);
+                TestConfig.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql")), LoggerServer.Config.ConnectionString);
+                WaitFor(() => (long)TestConfig.Scalar("select count(*) from t_log where Log_Info like 'late-%'", LoggerServer.Config.ConnectionString) == 2);
+            }
+            finally
+            {
+                LoggerServer.Config.ConnectionString = TestConfig.Db;
+            }
+        }
+
+        [Fact]
+        public void A_message_that_is_no_LogMessage_costs_only_itself()
+        {
+            var name = "cybetia_test_" + Guid.NewGuid().ToString("N");
+            var queue = new MSMQ("127.0.0.1", name);
+            var first = new LogMessage { Log_Info = "first" };
+            var last = new LogMessage { Log_Info = "last" };
+            queue.Send(first);
+            new MessageQueue("FormatName:DIRECT=TCP:127.0.0.1\\private$\\" + name).Send(new Message { Body = "no log message" });
+            queue.Send(last);
+
+            Assert.Equal(new[] { first.CID }, queue.Recive().Select(m => m.CID));
+            Assert.Equal(new[] { last.CID }, queue.Recive().Select(m => m.CID));
         }
 
         [Fact]

@@ -46,17 +46,17 @@ namespace CybeTia.Tests
 
         public static void Load() { }
 
-        private static DbConnection Open()
+        private static DbConnection Open(string db)
         {
             var connection = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection();
-            connection.ConnectionString = Db;
+            connection.ConnectionString = db ?? Db;
             connection.Open();
             return connection;
         }
 
-        public static int Execute(string sql)
+        public static int Execute(string sql, string db = null)
         {
-            using (var connection = Open())
+            using (var connection = Open(db))
             using (var command = connection.CreateCommand())
             {
                 command.CommandText = sql;
@@ -64,9 +64,9 @@ namespace CybeTia.Tests
             }
         }
 
-        public static object Scalar(string sql)
+        public static object Scalar(string sql, string db = null)
         {
-            using (var connection = Open())
+            using (var connection = Open(db))
             using (var command = connection.CreateCommand())
             {
                 command.CommandText = sql;

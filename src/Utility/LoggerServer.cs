@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace CybeTia.Utility
 {
@@ -24,16 +25,34 @@ namespace CybeTia.Utility
         {
             System.Threading.Tasks.Task tk;
 
-            // Recive returns null on any queue error, so a failed read is skipped until the next
-            // tick.
+            // Recive returns no messages when the queue cannot be read, so a failed read is skipped
+            // until the next tick.
             var messages = _Queue.Recive();
             if (messages != null && messages.Count > 0)
             {
-                // The write is not awaited; a slow write can overlap the next tick, and its
-                // exceptions are not observed here.
+                // The write is not awaited; a slow write can overlap the next tick. When the batch
+                // fails, each message is written alone, so one that cannot be stored holds back no
+                // other, and each that still fails goes back on the queue for a later tick.
                 tk = new System.Threading.Tasks.Task(() =>
                 {
-                    _Log.Write(messages);
+                    try
+                    {
+                        _Log.Write(messages);
+                    }
+                    catch (Exception)
+                    {
+                        foreach (var message in messages)
+                        {
+                            try
+                            {
+                                _Log.Write(new List<LogMessage> { message });
+                            }
+                            catch (Exception)
+                            {
+                                _Queue.Send(message);
+                            }
+                        }
+                    }
                 });
                 tk.Start();
             }

@@ -6,11 +6,7 @@ namespace CybeTia.Utility
     #region 消息队列
     public class MSMQ : IQueue
     {
-        /// <summary>
-        /// The queue field is static, so creating one MSMQ redirects every instance to the latest
-        /// address.
-        /// </summary>
-        private static System.Messaging.MessageQueue logQueue;
+        private System.Messaging.MessageQueue logQueue;
 
         private object syncroot = new object();
 
@@ -29,21 +25,24 @@ namespace CybeTia.Utility
             logQueue.Send(msg);
         }
 
+        /// <summary>
+        /// On an error, returns the messages already taken off the queue: a body that is no
+        /// LogMessage is taken off and dropped, and the rest wait for the next call.
+        /// </summary>
         public List<LogMessage> Recive()
         {
-
+            var returnMessages = new List<LogMessage>();
             try
             {
                 lock (syncroot)
                 {
                     var messages = logQueue.GetAllMessages();
-                    var returnMessages = new List<LogMessage>();
                     // Removes one message per message read from the snapshot; messages arriving in
                     // between can make the removed ones differ from those returned.
                     foreach (var msg in messages)
                     {
-                        returnMessages.Add((LogMessage)msg.Body);
                         logQueue.Receive();
+                        returnMessages.Add((LogMessage)msg.Body);
                     }
                     return returnMessages;
                 }
@@ -51,7 +50,7 @@ namespace CybeTia.Utility
             }
             catch (Exception)
             {
-                return null;
+                return returnMessages;
             }
         }
     }

@@ -12,7 +12,30 @@ namespace System.Messaging
 {
     public class Message
     {
-        public object Body { get; set; }
+        private object _body;
+
+        /// <summary>
+        /// Reads a received body on its first use, as MSMQ does, so a body that matches none of
+        /// the formatter's types throws there and not where the message was taken.
+        /// </summary>
+        internal Func<object> Read { get; set; }
+
+        public object Body
+        {
+            get
+            {
+                if (Read != null)
+                {
+                    _body = Read();
+                    Read = null;
+                }
+                return _body;
+            }
+            set
+            {
+                _body = value;
+            }
+        }
     }
 
     public class XmlMessageFormatter
@@ -24,9 +47,9 @@ namespace System.Messaging
             TargetTypes = targetTypes;
         }
 
-        internal object Read(string file)
+        internal object Read(string xml)
         {
-            using (var reader = XmlReader.Create(file))
+            using (var reader = XmlReader.Create(new StringReader(xml)))
             {
                 foreach (var type in TargetTypes)
                 {
@@ -79,12 +102,19 @@ namespace System.Messaging
             return Directory.GetFiles(_folder, "*.msg").OrderBy(f => f, StringComparer.Ordinal).ToArray();
         }
 
+        private Message Read(string file)
+        {
+            var xml = File.ReadAllText(file);
+            var formatter = Formatter;
+            return new Message { Read = () => formatter.Read(xml) };
+        }
+
         /// <summary>
         /// Every message in the queue, oldest first, left in place.
         /// </summary>
         public Message[] GetAllMessages()
         {
-            return Files().Select(file => new Message { Body = Formatter.Read(file) }).ToArray();
+            return Files().Select(Read).ToArray();
         }
 
         /// <summary>
@@ -99,7 +129,7 @@ namespace System.Messaging
                     Message message;
                     try
                     {
-                        message = new Message { Body = Formatter.Read(file) };
+                        message = Read(file);
                         File.Delete(file);
                     }
                     catch (FileNotFoundException)
