@@ -1,3 +1,4 @@
+using System.Configuration;
 using System.Data.EntityClient;
 using System.Data.SqlClient;
 using System.Reflection;
@@ -13,7 +14,7 @@ namespace CybeTia.Utility.Database
         public static EntityConnection BuildConnection(string connectionStringName, Assembly ass)
         {
             //获取数据库连接字符串
-            string connectionString = "data source=.;initial catalog=test;persist security info=True;user id=sa;password=<PASSWORD>";
+            string connectionString = ConfigurationManager.ConnectionStrings[connectionStringName].ConnectionString;
 
             //Dll中的资源文件
             string[] resArray = { @"res://*/" };
