@@ -18,22 +18,29 @@ namespace CybeTia.Utility.Cache
         {
             // A missing key returns default(TValue) instead of throwing. A stored default value
             // cannot be told apart from a missing one.
+            // Both lock the dictionary, so threads that share the cache may read and fill it.
             get
             {
                 TValue value;
-                _cache.TryGetValue(key, out value);
+                lock (_cache)
+                {
+                    _cache.TryGetValue(key, out value);
+                }
                 return value;
             }
             set
             {
-                // Setting an existing key overwrites it, so set never throws on a duplicate key.
-                if (_cache.ContainsKey(key))
+                lock (_cache)
                 {
-                    _cache[key] = value;
-                }
-                else
-                {
-                    _cache.Add(key, value);
+                    // Setting an existing key overwrites it, so set never throws on a duplicate key.
+                    if (_cache.ContainsKey(key))
+                    {
+                        _cache[key] = value;
+                    }
+                    else
+                    {
+                        _cache.Add(key, value);
+                    }
                 }
             }
         }

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.CodeDom.Compiler;
 using System.CodeDom;
 using System.Linq;
@@ -14,8 +14,8 @@ namespace CybeTia.Utility.Web
 {
     public static class DynamicWebService
     {
-        static Dictionary<string, object> proxyCache = new Dictionary<string, object>();
-        static Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
+        static ConcurrentDictionary<string, object> proxyCache = new ConcurrentDictionary<string, object>();
+        static ConcurrentDictionary<string, MethodInfo> methodCache = new ConcurrentDictionary<string, MethodInfo>();
         /// <summary>
         /// Downloads the WSDL, generates a SOAP client and compiles it to a new GUID-named DLL in
         /// the "DynamicWebService" appSetting directory (default c:\). That path is joined
@@ -31,6 +31,8 @@ namespace CybeTia.Utility.Web
             url = url + "?WSDL";
             Stream stream = client.OpenRead(url);
             ServiceDescription description = ServiceDescription.Read(stream);
+            stream.Close();
+            client.Dispose();
             ServiceDescriptionImporter importer = new ServiceDescriptionImporter();
             // "Soap" imports the SOAP 1.1 binding.
             importer.ProtocolName = "Soap";
@@ -78,14 +80,18 @@ namespace CybeTia.Utility.Web
             if (!proxyCache.TryGetValue(url, out proxy))
             {
                 proxy = CreateProxy(url);
-                proxyCache.Add(url, proxy);
+                proxy = proxyCache.GetOrAdd(url, proxy);
             }
 
             // The key is url and methodName joined with no separator.
             if (!methodCache.TryGetValue(url + methodName, out methodInfo))
             {
                 methodInfo = proxy.GetType().GetMethod(methodName);
-                methodCache.Add(url + methodName, methodInfo);
+                if (methodInfo == null)
+                {
+                    throw new MissingMethodException(proxy.GetType().FullName, methodName);
+                }
+                methodCache[url + methodName] = methodInfo;
             }
 
             return ReflectionHelper.FastInvoke(methodInfo, proxy, param);

@@ -83,7 +83,7 @@ namespace CybeTia.Utility.Web.Ajax
                     {
                         // First throws when nothing matches, and the catch moves on to the next
                         // assembly. If no assembly has a marked type by that name, service stays
-                        // null and GetMethod below throws NullReferenceException.
+                        // null and TypeLoadException is thrown below.
                         service = ass.GetExportedTypes().First(
                         type => type.FullName == this.ServiceName && type.GetCustomAttributes(typeof(ServiceAttribute), false).Length > 0
                         );
@@ -93,6 +93,10 @@ namespace CybeTia.Utility.Web.Ajax
                 }
             }
 
+            if (service == null)
+            {
+                throw new TypeLoadException("未找到服务：" + this.ServiceName);
+            }
             // Public methods only; overloaded names throw AmbiguousMatchException.
             MethodInfo method = service.GetMethod(this.MethodName);
             if (method == null || method.GetCustomAttributes(typeof(ServiceMethodAttribute), false).Length == 0)
