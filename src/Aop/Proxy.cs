@@ -255,7 +255,7 @@ namespace CybeTia.Aop
         /// <returns></returns>
         private static Aspect GetAspect(Type type, TypeBuilder typeBuilder)
         {
-            var aspcet = new Aspect();
+            var aspect = new Aspect();
             // Only public instance methods are scanned. Inherited ones are included.
             var publicMIs = type.GetMethods(BindingFlags.Public | BindingFlags.Instance);
             foreach (var mi in publicMIs)
@@ -270,8 +270,8 @@ namespace CybeTia.Aop
                     if(attr is PreAspectAttribute ||attr is PostAspectAttribute||attr is ExceptionAspectAttribute)
                     {
                         //将切面类型构造成属性，赋值在构造函数中
-                        if(!aspcet.AspectFieldCollection.Any(a=>a.FieldType.FullName==attr.GetType().FullName))
-                        { aspcet.AspectFieldCollection.Add(typeBuilder.DefineField("aspect" + aspcet.AspectFieldCollection.Count, attr.GetType(),
+                        if(!aspect.AspectFieldCollection.Any(a=>a.FieldType.FullName==attr.GetType().FullName))
+                        { aspect.AspectFieldCollection.Add(typeBuilder.DefineField("aspect" + aspect.AspectFieldCollection.Count, attr.GetType(),
                             FieldAttributes.Private | FieldAttributes.InitOnly));
                         }
 
@@ -279,15 +279,15 @@ namespace CybeTia.Aop
                         if(attr is PreAspectAttribute)
                         {
                             miAspect.PreAspectFieldCollection.Add(
-                                aspcet.AspectFieldCollection.First(a => a.FieldType.FullName == attr.GetType().FullName));
+                                aspect.AspectFieldCollection.First(a => a.FieldType.FullName == attr.GetType().FullName));
                         }else if(attr is PostAspectAttribute)
                         {
                             miAspect.PostAspectFieldCollection.Add(
-                                aspcet.AspectFieldCollection.First(a => a.FieldType.FullName == attr.GetType().FullName));
+                                aspect.AspectFieldCollection.First(a => a.FieldType.FullName == attr.GetType().FullName));
                         }else if(attr is ExceptionAspectAttribute)
                         {
                             miAspect.ExAspectField =
-                                aspcet.AspectFieldCollection.First(a => a.FieldType.FullName == attr.GetType().FullName);
+                                aspect.AspectFieldCollection.First(a => a.FieldType.FullName == attr.GetType().FullName);
                         }
                     }
                 }
@@ -295,10 +295,10 @@ namespace CybeTia.Aop
                 if (miAspect.PreAspectFieldCollection.Any() ||
                     miAspect.PostAspectFieldCollection.Any() || miAspect.ExAspectField != null)
                 {
-                    aspcet.MIAspectCollection.Add(miAspect);
+                    aspect.MIAspectCollection.Add(miAspect);
                 }
             }
-            return aspcet;
+            return aspect;
         }
     }
 }

@@ -79,9 +79,9 @@ namespace CybeTia.Utility
 
 
             _LanguageConfig = new LanguageConfig();
-            var Language = xe.Element("Language");
-            _LanguageConfig.ConnectionString = Language.Element("ConnectionString").Value;
-            _LanguageConfig.DbProviderType = Language.Element("DbProviderType").Value.ToEnum<FluentData.DbProviderTypes>();
+            var language = xe.Element("Language");
+            _LanguageConfig.ConnectionString = language.Element("ConnectionString").Value;
+            _LanguageConfig.DbProviderType = language.Element("DbProviderType").Value.ToEnum<FluentData.DbProviderTypes>();
         }
 
         /// <summary>

@@ -69,11 +69,11 @@ namespace CybeTia.Utility.Web.Ajax
         {
             Type service = null;
 
-            var asss = BuildManager.GetReferencedAssemblies();
-            foreach (Assembly ass in asss)
+            var assemblies = BuildManager.GetReferencedAssemblies();
+            foreach (Assembly assembly in assemblies)
             {
                 // Assemblies whose name starts with "System." are never searched for services.
-                if (ass.FullName.StartsWith("System.", StringComparison.OrdinalIgnoreCase))
+                if (assembly.FullName.StartsWith("System.", StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
                 }
@@ -84,7 +84,7 @@ namespace CybeTia.Utility.Web.Ajax
                         // First throws when nothing matches, and the catch moves on to the next
                         // assembly. If no assembly has a marked type by that name, service stays
                         // null and TypeLoadException is thrown below.
-                        service = ass.GetExportedTypes().First(
+                        service = assembly.GetExportedTypes().First(
                         type => type.FullName == this.ServiceName && type.GetCustomAttributes(typeof(ServiceAttribute), false).Length > 0
                         );
                         if (service != null) break;
