@@ -22,8 +22,6 @@ namespace CybeTia.Utility
     {
         private static Language _Lang;
 
-        private static System.Func<string> GetLang;
-
         public static LanguageConfig Conifg { get; set; }
 
         public static Language Lang
@@ -105,8 +103,6 @@ namespace CybeTia.Utility
     /// </summary>
     public class Language
     {
-        private FluentData.IDbContext _Db;
-
         private Dictionary<string, Dictionary<string, string>> _KeyValue;
 
         public LanguageConfig Config { get; set; }
@@ -119,8 +115,7 @@ namespace CybeTia.Utility
         {
             get
             {
-                _Db = new FluentData.DbContext().ConnectionString(Config.ConnectionString, Config.DbProviderType);
-                return _Db;
+                return new FluentData.DbContext().ConnectionString(Config.ConnectionString, Config.DbProviderType);
             }
         }
 

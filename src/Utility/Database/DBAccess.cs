@@ -10,21 +10,16 @@ namespace CybeTia.Utility.Database
     /// </summary>
     public class DBAccess : IDisposable
     {
-        /// <summary>
-        /// strConn and connString always hold the same string; both constructors copy the argument
-        /// into each.
-        /// </summary>
-        string strConn, provString, connString;
+        string provString, connString;
         DbProviderFactory provider;
         private DbConnection conn;
         #region Init
         public DBAccess(string ConnString)
         {
-            strConn = ConnString;
             // Without a provider name the SQL Server client factory is used, which also turns on
             // the ReturnValue parameter in BuildIntCommand.
             provString = "System.Data.SqlClient";
-            this.connString = strConn;
+            this.connString = ConnString;
             // GetFactory throws for a provider name that is not registered, so a bad name fails
             // here rather than at the first query.
             this.provider = DbProviderFactories.GetFactory(provString);
@@ -33,7 +28,6 @@ namespace CybeTia.Utility.Database
         }
         public DBAccess(string ConnString, string ProvString)
         {
-            strConn = ConnString;
             provString = ProvString;
             this.connString = ConnString;
             this.provider = DbProviderFactories.GetFactory(provString);

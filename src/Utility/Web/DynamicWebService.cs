@@ -44,7 +44,7 @@ namespace CybeTia.Utility.Web
             codeNmp.Name = "CybeTia.DynamicWebService";
             CodeCompileUnit unit = new CodeCompileUnit();
             unit.Namespaces.Add(codeNmp);
-            ServiceDescriptionImportWarnings warning = importer.Import(codeNmp, unit);
+            importer.Import(codeNmp, unit);
             CodeDomProvider provider = CodeDomProvider.CreateProvider("CSharp");
             CompilerParameters parameter = new CompilerParameters();
             parameter.GenerateExecutable = false;
